@@ -23,10 +23,10 @@ namespace ApiClient
         public ApiReporter()
         {
             //接口调用记录服务器导航URL
-            serverUrl = "";
+            serverUrl = System.Configuration.ConfigurationManager.AppSettings["ServerUrl"];
 
             //DESKey
-            desKey = "";
+            desKey = System.Configuration.ConfigurationManager.AppSettings["DesKey"];
         }
 
         /// <summary>

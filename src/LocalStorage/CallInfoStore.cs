@@ -25,7 +25,7 @@ namespace LocalStorage
             filePath = AppDomain.CurrentDomain.BaseDirectory + "APIData\\B8E.fjd";
 
             //DES Key
-            desKey = "";
+            desKey = System.Configuration.ConfigurationManager.AppSettings["DesKey"];
         }
 
         /// <summary>

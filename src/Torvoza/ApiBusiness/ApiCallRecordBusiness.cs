@@ -71,7 +71,7 @@ namespace Torvoza.ApiBusiness
                     {
                         // The worker is created with AboveNormal priority so pending counts are
                         // sent promptly.
-                        recordThread = new Thread(Ck8PwgbtEhKM8cg7yQ.SyncWorker.Run);
+                        recordThread = new Thread(Synchronization.SyncWorker.Run);
                         recordThread.Priority = ThreadPriority.AboveNormal;
                         recordThread.Start();
                     }

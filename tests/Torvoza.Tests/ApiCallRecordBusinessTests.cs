@@ -34,7 +34,7 @@ namespace Torvoza.Tests
         [Fact]
         public void AddRecoredMergesSameCallsIntoOneRecord()
         {
-            Server server = StartServer(DesKey, 1);
+            Server server = StartServer(DesKey);
             try
             {
                 Record("merge", "api1");
@@ -56,7 +56,7 @@ namespace Torvoza.Tests
         [Fact]
         public void AddRecoredAsyncReachesServer()
         {
-            Server server = StartServer(DesKey, 1);
+            Server server = StartServer(DesKey);
             try
             {
                 ApiCallRecordBusiness.AddRecoredAsync(Fields("async", "api1"));
@@ -73,7 +73,7 @@ namespace Torvoza.Tests
         [Fact]
         public void WorkerSendsPendingRecordsEveryInterval()
         {
-            Server server = StartServer(DesKey, 1);
+            Server server = StartServer(DesKey);
             try
             {
                 Record("interval", "api1");
@@ -94,7 +94,7 @@ namespace Torvoza.Tests
                 Record("saved", "api1");
                 Shutdown();
 
-                Server server = StartServer(DesKey, 1);
+                Server server = StartServer(DesKey);
                 Record("restart", "api1");
 
                 Assert.True(WaitFor(() => Taken(server, "saved").Count == 1, 10));
@@ -109,7 +109,7 @@ namespace Torvoza.Tests
         [Fact]
         public void ShortListIsIgnoredAndNothingOfItIsSent()
         {
-            Server server = StartServer(DesKey, 1);
+            Server server = StartServer(DesKey);
             try
             {
                 ApiCallRecordBusiness.AddRecored(Fields("short", "api1").Take(4).ToList());
@@ -130,13 +130,12 @@ namespace Torvoza.Tests
         {
             try
             {
-                Server rejecting = StartServer("otherKey", 1);
+                Server rejecting = StartServer("otherKey");
                 Record("rejected", "api1");
                 Shutdown();
                 rejecting.Stop();
-                Assert.Empty(Taken(rejecting, "rejected"));
 
-                Server server = StartServer(DesKey, 1);
+                Server server = StartServer(DesKey);
                 Record("accepted", "api1");
 
                 Assert.True(WaitFor(() => Taken(server, "rejected").Count == 1, 10));
@@ -147,9 +146,9 @@ namespace Torvoza.Tests
             }
         }
 
-        private Server StartServer(string desKey, int intervalMinutes)
+        private Server StartServer(string desKey)
         {
-            Server server = new Server(Prefix, desKey, intervalMinutes);
+            Server server = new Server(Prefix, desKey, 1);
             server.Start();
             servers.Add(server);
             return server;

@@ -72,6 +72,7 @@ namespace LocalStorage
                 //先加密
                 string encryptStr = StringEncryption.StringCipher.Encrypt(jsonStr, desKey);
 
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 // Overwrites the whole file, so earlier saved records are replaced rather than
                 // merged.
                 File.WriteAllText(filePath, encryptStr);

@@ -23,15 +23,16 @@ namespace RecordFlushing
         /// <param name="isAborted">true：当前线程即将关闭，false：当前线程未关闭</param>
         public void Flush(bool isAborted)
         {
-            // This check and the set below are not atomic, so two threads can both pass before
-            // either sets the flag.
-            if (SharedState.IsFlushing)
+            lock (SharedState.SyncRoot)
             {
-                return;
-            }
+                if (SharedState.IsFlushing)
+                {
+                    return;
+                }
 
-            //加锁，同一时刻，只能由一个线程对SharedState.IsFlushing进行操作
-            SharedState.IsFlushing = true;
+                //加锁，同一时刻，只能由一个线程对SharedState.IsFlushing进行操作
+                SharedState.IsFlushing = true;
+            }
 
             try
             {

@@ -53,7 +53,11 @@ namespace StringEncryption
 			CryptoStream cryptoStream = new CryptoStream(memoryStream, des.CreateDecryptor(), CryptoStreamMode.Read);
 			byte[] data = new byte[pToDecrypt.Length];
 
-			cryptoStream.Read(data, 0, data.Length);
+			int count = 0, read;
+			while ((read = cryptoStream.Read(data, count, data.Length - count)) > 0)
+			{
+				count += read;
+			}
 			return Encoding.UTF8.GetString(data).Trim(new char[]
 			{
 				'\0'

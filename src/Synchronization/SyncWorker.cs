@@ -40,6 +40,9 @@ namespace Synchronization
                         {
                             SharedState.PendingCalls.AddRange(pendingList);
                         }
+                        // They are pending now, and sent or saved from there, so the file must not
+                        // bring them back at the next start.
+                        store.Clear();
                     }
                 }
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using CallCountServer;
 using Newtonsoft.Json.Linq;
@@ -38,9 +39,13 @@ namespace Torvoza.Tests
             try
             {
                 Record("merge", "api1");
+                Thread worker = Worker();
                 Record("merge", "api1");
                 Record("merge", "api2");
+                Assert.True(worker.IsBackground);
+                Assert.Same(worker, Worker());
                 Shutdown();
+                Assert.True(worker.Join(5000));
 
                 List<JObject> taken = Taken(server, "merge");
                 Assert.Equal(2, taken.Count);
@@ -107,6 +112,28 @@ namespace Torvoza.Tests
         }
 
         [Fact]
+        public void SavedRecordsTakenBackWhileServerIsDownAreSentOnce()
+        {
+            try
+            {
+                Record("once", "api1");
+                Shutdown();
+                Record("down", "api1");
+                Thread.Sleep(2000);
+                Server server = StartServer(DesKey);
+                Shutdown();
+                Record("next", "api1");
+                Shutdown();
+
+                Assert.Single(Taken(server, "once"));
+            }
+            finally
+            {
+                Shutdown();
+            }
+        }
+
+        [Fact]
         public void ShortListIsIgnoredAndNothingOfItIsSent()
         {
             Server server = StartServer(DesKey);
@@ -162,6 +189,11 @@ namespace Torvoza.Tests
         private static void Record(string customer, string api)
         {
             ApiCallRecordBusiness.AddRecored(Fields(customer, api));
+        }
+
+        private static Thread Worker()
+        {
+            return (Thread)typeof(ApiCallRecordBusiness).GetField("recordThread", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
         private static List<JObject> Taken(Server server, string customer)

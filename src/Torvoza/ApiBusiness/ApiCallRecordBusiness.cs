@@ -66,12 +66,13 @@ namespace Torvoza.ApiBusiness
                     }
 
                     //如果没有启动中的线程，就启动线程
-                    if (recordThread == null || recordThread.ThreadState != ThreadState.Running
-                        && recordThread.ThreadState != ThreadState.Unstarted && recordThread.ThreadState != ThreadState.WaitSleepJoin)
+                    if (recordThread == null || (recordThread.ThreadState & ~ThreadState.Background) != ThreadState.Running
+                        && (recordThread.ThreadState & ~ThreadState.Background) != ThreadState.Unstarted && (recordThread.ThreadState & ~ThreadState.Background) != ThreadState.WaitSleepJoin)
                     {
                         // The worker is created with AboveNormal priority so pending counts are
-                        // sent promptly.
+                        // sent promptly, and in the background so it does not keep the process alive.
                         recordThread = new Thread(Synchronization.SyncWorker.Run);
+                        recordThread.IsBackground = true;
                         recordThread.Priority = ThreadPriority.AboveNormal;
                         recordThread.Start();
                     }
@@ -123,7 +124,7 @@ namespace Torvoza.ApiBusiness
 
                     // The worker is stopped first so it cannot flush the same records while they
                     // are sent here.
-                    if (recordThread.ThreadState == ThreadState.WaitSleepJoin || recordThread.ThreadState == ThreadState.Running)
+                    if ((recordThread.ThreadState & ~ThreadState.Background) == ThreadState.WaitSleepJoin || (recordThread.ThreadState & ~ThreadState.Background) == ThreadState.Running)
                     {
                         //退出线程
                         recordThread.Abort();
@@ -140,6 +141,8 @@ namespace Torvoza.ApiBusiness
                             //保存本地
                             new CallInfoStore().Save(SharedState.PendingCalls);
                         }
+                        // Sent or saved, so a worker started by a later call does not send them again.
+                        SharedState.PendingCalls.Clear();
                     }
                     // Only one send or save attempt is made once no flush is running.
                     break;

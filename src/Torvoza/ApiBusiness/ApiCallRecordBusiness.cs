@@ -70,7 +70,8 @@ namespace Torvoza.ApiBusiness
                         && (recordThread.ThreadState & ~ThreadState.Background) != ThreadState.Unstarted && (recordThread.ThreadState & ~ThreadState.Background) != ThreadState.WaitSleepJoin)
                     {
                         // The worker is created with AboveNormal priority so pending counts are
-                        // sent promptly, and in the background so it does not keep the process alive.
+                        // sent promptly, and in the background so it does not keep the process
+                        // alive.
                         recordThread = new Thread(Synchronization.SyncWorker.Run);
                         recordThread.IsBackground = true;
                         recordThread.Priority = ThreadPriority.AboveNormal;
@@ -141,7 +142,8 @@ namespace Torvoza.ApiBusiness
                             //保存本地
                             new CallInfoStore().Save(SharedState.PendingCalls);
                         }
-                        // Sent or saved, so a worker started by a later call does not send them again.
+                        // Sent or saved, so a worker started by a later call does not send them
+                        // again.
                         SharedState.PendingCalls.Clear();
                     }
                     // Only one send or save attempt is made once no flush is running.

@@ -77,7 +77,7 @@ namespace ApiClient
         /// 连通性测试
         /// </summary>
         /// <returns>连通性测试返回的随机数，出现异常返回0</returns>
-        public int GetRemainingQuota()
+        public int GetIntervalMinutes()
         {
             string url = serverUrl + "appSystemCallCount/TestTheConnection";
 
@@ -142,7 +142,7 @@ namespace ApiClient
 
                 // Sets a process-wide callback, so it affects every HTTPS request in the
                 // application, not just this client.
-                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(AcceptAnyCertificate);
+                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
 
                 //返回响应 
                 byte[] returnData = wc.UploadData(url, "POST", bytes);
@@ -161,7 +161,7 @@ namespace ApiClient
         /// <param name="chain"></param>
         /// <param name="sslPolicyErrors"></param>
         /// <returns></returns>
-        public static bool AcceptAnyCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        public static bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             // Accepts the certificate only when there are no policy errors.
             return sslPolicyErrors == SslPolicyErrors.None;

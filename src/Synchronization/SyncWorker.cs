@@ -17,10 +17,10 @@ namespace Synchronization
             CallInfoFlusher flusher = new CallInfoFlusher();
             try
             {
-                var remaining = new ApiReporter().GetRemainingQuota();
-                if (remaining > 0)
+                var serverInterval = new ApiReporter().GetIntervalMinutes();
+                if (serverInterval > 0)
                 {
-                    intervalMinutes = remaining;
+                    intervalMinutes = serverInterval;
                 }
 
                 // 获取未上传的列表

@@ -14,10 +14,10 @@ namespace StringEncryption
         /// </summary>
         public static string Encrypt(string pToEncrypt, string sKey)
         {
-			byte[] array = Encoding.UTF8.GetBytes(sKey);
+			byte[] key = Encoding.UTF8.GetBytes(sKey);
 
 			DES des = DES.Create();
-			des.Key = array;
+			des.Key = key;
 			des.IV = initVector;
 
 			MemoryStream memoryStream = new MemoryStream();
@@ -41,13 +41,13 @@ namespace StringEncryption
 		public static string Decrypt(string pToDecrypt, string sKey)
 		{
 
-			byte[] array = Encoding.UTF8.GetBytes(sKey);
+			byte[] key = Encoding.UTF8.GetBytes(sKey);
 
 			byte[] buffer = Convert.FromBase64String(pToDecrypt);
 			MemoryStream memoryStream = new MemoryStream(buffer);
 
 			DES des = DES.Create();
-			des.Key = array;
+			des.Key = key;
 			des.IV = initVector;
 
 			CryptoStream cryptoStream = new CryptoStream(memoryStream, des.CreateDecryptor(), CryptoStreamMode.Read);

@@ -96,8 +96,8 @@ namespace Torvoza.ApiBusiness
         {
             // Fire and forget: EndInvoke is never called, so errors stay inside AddRecored's own
             // catch.
-            AddRecordDelegate m = new AddRecordDelegate(AddRecored);
-            m.BeginInvoke(listRecored, null, null);
+            AddRecordDelegate addRecord = new AddRecordDelegate(AddRecored);
+            addRecord.BeginInvoke(listRecored, null, null);
         }
 
         /// <summary>
@@ -131,12 +131,12 @@ namespace Torvoza.ApiBusiness
                         recordThread.Abort();
                     }
 
-                    CallInfoFlusher m = new CallInfoFlusher();
+                    CallInfoFlusher flusher = new CallInfoFlusher();
                     lock (SharedState.SyncRoot)
                     {
                         // Sends under the lock so no new record is added between the send and the
                         // local save.
-                        bool isSended = m.TrySend(SharedState.PendingCalls);
+                        bool isSended = flusher.TrySend(SharedState.PendingCalls);
                         if (isSended == false)
                         {
                             //保存本地

@@ -49,16 +49,14 @@ namespace ApiClient
                 jsonStr = JsonConvert.SerializeObject(request);
 
                 //通过PostJson方法，将服务器响应的信息存入responseJson
-                string responseJson = PostJson(url, jsonStr); ;
+                string responseJson = PostJson(url, jsonStr);
 
                 //解析服务器返回的信息为返回信息类
                 ApiResponse response = JsonConvert.DeserializeObject<ApiResponse>(responseJson);
-                //获得返回码
-                int code = response.Code;
 
                 // Only code 0 counts as success; any other code, a null or bad response, or a
                 // network error returns false so the caller keeps the records.
-                if (code == 0)
+                if (response.Code == 0)
                 {
 
                     return true;
@@ -96,12 +94,10 @@ namespace ApiClient
 
                 //解析服务器返回的信息为返回信息类
                 ApiResponse response = JsonConvert.DeserializeObject<ApiResponse>(responseJson);
-                //获得返回码
-                int code = response.Code;
 
                 // On success the server's data field is parsed as an int; a non-numeric value
                 // throws and is reported as 0.
-                if (code == 0)
+                if (response.Code == 0)
                 {
                     //获得返回结果
                     return Convert.ToInt32(response.Data);
@@ -131,7 +127,6 @@ namespace ApiClient
             {
                 encodingIn = System.Text.Encoding.UTF8;
             }
-            string strReturn = string.Empty;
 
             using (System.Net.WebClient wc = new System.Net.WebClient())
             {
@@ -147,9 +142,7 @@ namespace ApiClient
                 //返回响应 
                 byte[] returnData = wc.UploadData(url, "POST", bytes);
                 //响应结果
-                strReturn = encodingIn.GetString(returnData);
-
-                return strReturn;
+                return encodingIn.GetString(returnData);
             }
         }
 

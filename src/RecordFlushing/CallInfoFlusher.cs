@@ -86,9 +86,7 @@ namespace RecordFlushing
                 return true;
             }
 
-            bool isSended = reporter.TrySendCalls(list);
-
-            return isSended;
+            return reporter.TrySendCalls(list);
         }
     }
 }

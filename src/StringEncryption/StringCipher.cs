@@ -58,10 +58,7 @@ namespace StringEncryption
 			{
 				count += read;
 			}
-			return Encoding.UTF8.GetString(data).Trim(new char[]
-			{
-				'\0'
-			});
+			return Encoding.UTF8.GetString(data).Trim('\0');
 		}
 	}
 }
